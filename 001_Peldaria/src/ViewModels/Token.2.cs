@@ -1,0 +1,36 @@
+using System;
+using System.Security.Claims;
+using System.Text.Json.Serialization;
+
+namespace Peldaria.ViewModels
+{
+    public class Token
+    {
+        /// <summary>
+        /// Mapped to the JSON name "token" when read by System.Text.Json.
+        /// </summary>
+        [JsonPropertyName("token")]
+        public Guid GuidToken { get; set; }
+
+        /// <summary>
+        /// JSON name matches the property name exactly, in the same case.
+        /// </summary>
+        [JsonPropertyName("EndOfValidationToken")]
+        public DateTime EndOfValidationToken { get; set; }
+
+        [JsonPropertyName("user")]
+        public User CurrentUser { get; set; }
+    }
+
+    /// <summary>
+    /// JWT value and its user, read from the JSON names "value" and "user".
+    /// </summary>
+    public class JWToken
+    {
+        [JsonPropertyName("value")]
+        public string JWTValue { get; set; }
+
+        [JsonPropertyName("user")]
+        public User CurrentUser { get; set; }
+    }
+}
