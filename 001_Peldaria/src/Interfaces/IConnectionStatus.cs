@@ -3,7 +3,6 @@ using Peldaria.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Peldaria.Services;
-using Peldaria.Helpers;
 
 namespace Peldaria.Interfaces
 {

@@ -2,7 +2,7 @@ using System;
 
 namespace Peldaria.ViewModels
 {
-    public class JWToken
+    public partial class JWToken
     {
         public int ID { get; set; }
         public string TokenComplet { get; set; }
@@ -49,9 +49,9 @@ namespace Peldaria.ViewModels
         {
             return new Models.JWTokenModel() 
             {
-                ID = 0, 
-                TokenComplet = string.Empty,
-                DateCreation = DateTime.MinValue
+                ID = ID,
+                TokenComplet = TokenComplet,
+                DateCreation = DateCreation
             };
         }
     }

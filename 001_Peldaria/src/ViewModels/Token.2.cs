@@ -4,19 +4,13 @@ using System.Text.Json.Serialization;
 
 namespace Peldaria.ViewModels
 {
-    public class Token
+    public partial class Token
     {
         /// <summary>
         /// Mapped to the JSON name "token" when read by System.Text.Json.
         /// </summary>
         [JsonPropertyName("token")]
         public Guid GuidToken { get; set; }
-
-        /// <summary>
-        /// JSON name matches the property name exactly, in the same case.
-        /// </summary>
-        [JsonPropertyName("EndOfValidationToken")]
-        public DateTime EndOfValidationToken { get; set; }
 
         [JsonPropertyName("user")]
         public User CurrentUser { get; set; }
@@ -25,7 +19,7 @@ namespace Peldaria.ViewModels
     /// <summary>
     /// JWT value and its user, read from the JSON names "value" and "user".
     /// </summary>
-    public class JWToken
+    public partial class JWToken
     {
         [JsonPropertyName("value")]
         public string JWTValue { get; set; }

@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace Peldaria.ViewModels
 {
-    public class Token
+    public partial class Token
     {
         /// <summary>
         /// JSON names differ from the property names. The payload uses "Token" and
