@@ -9,5 +9,17 @@ namespace Peldaria.Droid {
             global::Android.Runtime.ResourceIdManager.UpdateIdValues();
         }
         
+        public partial class Style
+        {
+
+            static Style()
+            {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+
+            private Style()
+            {
+            }
+        }
     }
 }
