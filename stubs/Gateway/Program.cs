@@ -1,8 +1,9 @@
 // Stand-in for the gateway server that Peldaria talks to (/auth and /peldaria). Its data comes
 // from data.json and lives in memory, new at each start. The sign-in part is plain: passwords
-// from data.json, opaque random tokens, no mail (a new password is printed here).
-using System.Collections.Concurrent;
+// from data.json, no mail (a new password is printed here), and a JWT that is random to the app
+// but signed here, so that it still names its driver after the gateway restarts, as a real one.
 using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using Peldaria.Gateway;
 
@@ -11,20 +12,26 @@ string uploads = Environment.GetEnvironmentVariable("GATEWAY_UPLOADS");
 if (string.IsNullOrEmpty(uploads))
     uploads = Path.Combine(Path.GetTempPath(), "peldaria-gateway-uploads");
 uploads = Directory.CreateDirectory(uploads).FullName;
-var sessions = new ConcurrentDictionary<string, Driver>();
+var signingKey = SHA256.HashData(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "data.json")));
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 var app = builder.Build();
 
+Driver ByMail(string mail) => data.Drivers.FirstOrDefault(d => string.Equals(d.Mail, mail?.Trim(), StringComparison.OrdinalIgnoreCase));
+
+string Sign(string claims) => Convert.ToHexString(HMACSHA256.HashData(signingKey, Encoding.UTF8.GetBytes(claims)));
+
+// The JWT: the driver's mail and a random part, then their signature.
 Driver Bearer(HttpContext ctx)
 {
     string header = ctx.Request.Headers.Authorization.ToString();
-    return header.StartsWith("Bearer ") && sessions.TryGetValue(header.Substring(7), out var driver) ? driver : null;
+    int dot = header.LastIndexOf('.');
+    if (!header.StartsWith("Bearer ") || dot < 0 || Sign(header.Substring(7, dot - 7)) != header.Substring(dot + 1))
+        return null;
+    return ByMail(Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(7).Split('.')[0])));
 }
-
-Driver ByMail(string mail) => data.Drivers.FirstOrDefault(d => string.Equals(d.Mail, mail?.Trim(), StringComparison.OrdinalIgnoreCase));
 
 var auth = app.MapGroup("/auth");
 auth.MapGet("/isServicesUP", () => Results.Ok(true));
@@ -35,8 +42,8 @@ auth.MapPost("/login", (LoginBody body) =>
     if (driver == null || driver.Password != body.Password)
         return Results.Unauthorized();
 
-    string jwt = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
-    sessions[jwt] = driver;
+    string claims = Convert.ToBase64String(Encoding.UTF8.GetBytes(driver.Mail)) + "." + Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+    string jwt = claims + "." + Sign(claims);
     return Results.Ok(new Dictionary<string, object>
     {
         ["Token"] = Guid.NewGuid(),

@@ -14,6 +14,7 @@ data = Directory.CreateDirectory(data).FullName;
 // The device's folders: LocalApplicationData holds the databases, MyDocuments the crash log.
 Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
 Environment.SetEnvironmentVariable("HOME", data);
+Directory.CreateDirectory(Path.Combine(data, "Documents"));
 
 var looper = MainLooper.Instance;
 looper.Post(_ => new MainActivity().PerformCreate(null), null);

@@ -41,7 +41,7 @@ namespace Peldaria.Launcher
                 "type" => Find<InputView>(named[0]) is InputView input && Set(() => input.Text = text),
                 "pick" => Find<Picker>(named[0]) is Picker picker && picker.Items.Contains(text) && Set(() => picker.SelectedIndex = picker.Items.IndexOf(text)),
                 "tap" => Tap(arg),
-                "refresh" => Walk(Page).Select(e => e.Element).OfType<RefreshView>().FirstOrDefault() is RefreshView refresh
+                "refresh" => Walk(Page).Select(e => e.Element).OfType<RefreshView>().FirstOrDefault() is RefreshView refresh && !refresh.IsRefreshing
                     && Set(() => ((IVisualElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true)),
                 "back" => Page.SendBackButtonPressed() || Shell?.SendBackButtonPressed() == true,
                 "show" => true,

@@ -2,6 +2,7 @@ using Peldaria.Models;
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -35,6 +36,8 @@ namespace Peldaria.Views
             }
         }
  
+        public ICommand RefreshCommand => new Command(async () => await RefreshAppStats());
+
         /// <summary>
         /// Rebuilds both diagnostics labels from the AppStats counters. It has no await, so it runs
         /// synchronously, and the IsRefreshing check only skips a call made while the flag is
