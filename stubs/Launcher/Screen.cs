@@ -43,7 +43,7 @@ namespace Peldaria.Launcher
                 "tap" => Tap(arg),
                 "refresh" => Walk(Page).Select(e => e.Element).OfType<RefreshView>().FirstOrDefault() is RefreshView refresh && !refresh.IsRefreshing
                     && Set(() => ((IVisualElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true)),
-                "back" => Page.SendBackButtonPressed() || Shell?.SendBackButtonPressed() == true,
+                "back" => Application.Current.MainPage.SendBackButtonPressed(),
                 "show" => true,
                 _ => false
             };

@@ -27,11 +27,15 @@ namespace Peldaria.Views
 
             Title = await App.ConnectionStatus.IsServerOnlineAsync() ? "Accueil" : "Accueil (Hors-Ligne)";
 
+            // The renewal that the gateway asked for at sign-in stays on screen until it is done.
+            if (StackLayoutRenew.IsVisible)
+                return;
+
             if (App.AuthUser != null && await App.AuthUser.IsUserConnectedAsync())
             {
                 await WelcomeAsync();
             }
-            else if (!StackLayoutRenew.IsVisible)
+            else
             {
                 FrameBienvenue.IsVisible = false;
                 StackLayoutLogin.IsVisible = true;
@@ -90,7 +94,6 @@ namespace Peldaria.Views
 
             App.AuthUser.SetCurrentUser(user);
             await NotificationHelper.SaveLoggedInNotifications(user);
-            EntryPassword.Text = string.Empty;
 
             if (await App.AuthUser.CheckIfRenewPassword())
             {
