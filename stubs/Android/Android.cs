@@ -106,9 +106,7 @@ namespace Android.Graphics
     {
         public enum CompressFormat
         {
-            Jpeg,
-            Png,
-            Webp
+            Jpeg
         }
 
         internal SKBitmap Pixels { get; }
@@ -120,8 +118,7 @@ namespace Android.Graphics
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            var skFormat = format == CompressFormat.Png ? SKEncodedImageFormat.Png : format == CompressFormat.Webp ? SKEncodedImageFormat.Webp : SKEncodedImageFormat.Jpeg;
-            return Pixels.Encode(stream, skFormat, quality);
+            return Pixels.Encode(stream, SKEncodedImageFormat.Jpeg, quality);
         }
     }
 
