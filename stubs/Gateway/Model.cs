@@ -1,4 +1,5 @@
 // Stand-in for Peldaria's gateway server: its data (data.json) and the bodies it reads.
+using System.Text.Json;
 using SkiaSharp;
 
 namespace Peldaria.Gateway
@@ -24,7 +25,7 @@ namespace Peldaria.Gateway
         public DriverUser User { get; set; }
         public Vehicle Vehicle { get; set; }
         public List<KmReading> Kms { get; set; }
-        public List<Contact> Contacts { get; set; }
+        public List<JsonElement> Contacts { get; set; }
     }
 
     public class DriverUser
@@ -54,18 +55,6 @@ namespace Peldaria.Gateway
     {
         public DateTime Date { get; set; }
         public int Km { get; set; }
-    }
-
-    public class Contact
-    {
-        public int Role { get; set; }
-        public string RoleDescription { get; set; }
-        public string FullName { get; set; }
-        public string MailAddress { get; set; }
-        public string PhoneNumber { get; set; }
-        public string Information { get; set; }
-        public string ComplementaryInformation { get; set; }
-        public int RankOrder { get; set; }
     }
 
     public record LoginBody(string UserName, string Password);
