@@ -75,13 +75,20 @@ namespace Peldaria.Tests
         [Fact]
         public void Renewal_RefusesAMismatch_ThenChangesThePassword()
         {
-            using var phone = new Phone();
-            Assert.Contains("Veuillez renouveler votre mot de passe", phone.SignIn(Phone.Hugo, "Cantal2026"));
+            using var first = new Phone();
+            Assert.Contains("Veuillez renouveler votre mot de passe", first.SignIn(Phone.Hugo, "Cantal2026"));
+            first.Close();
+            using var phone = new Phone(first.Data);
+            Assert.Contains("Veuillez renouveler votre mot de passe", phone.Screen);
+            Assert.DoesNotContain("Bonjour", phone.Screen);
             phone.Do("type EntryOldPassword Cantal2026", "type EntryNewPassword Neuf2027", "type EntryConfirmPassword Neuf2028");
             Assert.Contains("[Alert] Mot de passe: Mot de passe non modifié", phone.Do("tap Changer le mot de passe"));
             Assert.Contains("[Alert] Mot de passe: Votre mot de passe a été modifié", phone.Do("type EntryConfirmPassword Neuf2027", "tap Changer le mot de passe"));
             Assert.Contains("Bonjour Hugo Lambert", phone.Screen);
             Assert.DoesNotContain("Veuillez renouveler", phone.Screen.Substring(phone.Screen.LastIndexOf("===")));
+            phone.Close();
+            using var again = new Phone(first.Data);
+            Assert.Contains("Bonjour Hugo Lambert", again.Screen);
 
             using var other = new Phone();
             Assert.Contains("Bonjour Hugo Lambert", other.SignIn(Phone.Hugo, "Neuf2027"));

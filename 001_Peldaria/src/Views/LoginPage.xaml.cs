@@ -27,13 +27,13 @@ namespace Peldaria.Views
 
             Title = await App.ConnectionStatus.IsServerOnlineAsync() ? "Accueil" : "Accueil (Hors-Ligne)";
 
-            // The renewal that the gateway asked for at sign-in stays on screen until it is done.
+            // The renewal that the gateway asked for stays on screen until it is done.
             if (StackLayoutRenew.IsVisible)
                 return;
 
             if (App.AuthUser != null && await App.AuthUser.IsUserConnectedAsync())
             {
-                await WelcomeAsync();
+                await RenewOrWelcomeAsync();
             }
             else
             {
@@ -95,9 +95,18 @@ namespace Peldaria.Views
             App.AuthUser.SetCurrentUser(user);
             await NotificationHelper.SaveLoggedInNotifications(user);
 
+            await RenewOrWelcomeAsync();
+        }
+
+        /// <summary>
+        /// Shows the renewal form while the gateway asks for one, else greets the driver.
+        /// </summary>
+        private async Task RenewOrWelcomeAsync()
+        {
             if (await App.AuthUser.CheckIfRenewPassword())
             {
                 StackLayoutLogin.IsVisible = false;
+                FrameBienvenue.IsVisible = false;
                 StackLayoutRenew.IsVisible = true;
                 return;
             }
