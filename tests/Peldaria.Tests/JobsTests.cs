@@ -1,6 +1,10 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Peldaria.Data;
+using Peldaria.Models;
 using SkiaSharp;
 using Xunit;
 
@@ -203,15 +207,15 @@ namespace Peldaria.Tests
         }
 
         [Fact]
-        public void Notifications_NewestFirst_PullReloads()
+        public async Task Notifications_NewestFirst_PullReloads()
         {
             using var phone = new Phone();
             phone.SignIn(Phone.Claire, "Aubrac2026");
-            phone.Do("tab Notifications", "tab Kilométrage", "type EditorKms 46000", "tap Mettre à jour le kilométrage");
-            string screen = phone.Do("tab Notifications", "refresh");
-            screen = screen.Substring(screen.LastIndexOf("> refresh"));
-            Assert.True(screen.IndexOf("46000 kms enregistrés") < screen.IndexOf("Connexion à l'application"));
-            Assert.DoesNotContain("??", screen);
+            phone.Do("tab Kilométrage", "type EditorKms 46000", "tap Mettre à jour le kilométrage");
+            Assert.Matches("46000 kms enregistrés[\\s\\S]*Connexion à l'application", phone.Do("tab Notifications"));
+            await new NotificationDatabase(Path.Combine(phone.Data, "Notifications.db3")).SaveNotifAsync(new Notification() { MessageContent = "Révision à prévoir", Date = DateTime.Now });
+            Assert.DoesNotContain("Révision à prévoir", phone.Do("show"));
+            Assert.Contains("Révision à prévoir", phone.Do("refresh"));
         }
 
         [Fact]
@@ -223,7 +227,6 @@ namespace Peldaria.Tests
             Assert.Contains("Version : 1.0\nBuild : 1\n", screen);
             Assert.DoesNotContain("Auth Reqs", screen);
             int before = int.Parse(Regex.Match(phone.Do("tap Informations Peldaria"), "Auth Reqs:(\\d+)").Groups[1].Value);
-            phone.Do("tab Accueil", "tab Infos");
             int after = int.Parse(Regex.Match(phone.Do("refresh"), "Auth Reqs:(\\d+)").Groups[1].Value);
             Assert.True(after > before);
             Assert.Matches("Mobi Reqs:\\d+ OKs:\\d+ TOs:0 Exceps:0", phone.Screen);

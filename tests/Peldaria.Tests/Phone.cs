@@ -61,6 +61,7 @@ namespace Peldaria.Tests
             _process.Kill();
             _process.WaitForExit();
             _process = null;
+            Directory.Delete(Uploads, true);
         }
 
         public void Dispose() => Stop();
@@ -79,6 +80,7 @@ namespace Peldaria.Tests
 
         readonly Process _process;
         readonly StringBuilder _output = new StringBuilder();
+        readonly bool _madeData;
         int _screens;
 
         public string Data { get; }
@@ -87,6 +89,7 @@ namespace Peldaria.Tests
 
         public Phone(string data = null)
         {
+            _madeData = data == null;
             Data = data ?? Directory.CreateTempSubdirectory("peldaria-phone-").FullName;
             var info = new ProcessStartInfo("dotnet", Built.Dll("Launcher")) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             info.Environment["PELDARIA_DATA"] = Data;
@@ -150,6 +153,9 @@ namespace Peldaria.Tests
         {
             if (!_process.HasExited)
                 _process.Kill();
+            _process.WaitForExit();
+            if (_madeData)
+                Directory.Delete(Data, true);
         }
     }
 }

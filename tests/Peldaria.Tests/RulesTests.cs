@@ -18,7 +18,7 @@ namespace Peldaria.Tests
         [Fact]
         public async Task TokenStore_GivesTheJWTOfTheLastMonth_AndDropsOutdatedSessionTokens()
         {
-            string path = Path.Combine(Directory.CreateTempSubdirectory("peldaria-tokens-").FullName, "Token.db3");
+            string folder = Directory.CreateTempSubdirectory("peldaria-tokens-").FullName, path = Path.Combine(folder, "Token.db3");
             var store = new TokenDatabase(path);
 
             await store.SaveJWTokenAsync(new JWToken() { TokenComplet = "jwt-1" }.GetModel());
@@ -36,19 +36,21 @@ namespace Peldaria.Tests
             await store.SaveTokenAsync(live.GetModel());
             await store.DeleteOutdatedTokensAsync();
             Assert.Equal(live.Guid, (await store.GetTokenAsync()).Single().Guid);
+            Directory.Delete(folder, true);
         }
 
         [Fact]
         public void LoginAnswer_IsReadAsSessionTokenAndAsJWT()
         {
-            string answer = "{\"Token\":\"6f1c2a9e-0b7d-4a51-9c1e-3d2b8f4e7a10\",\"TokenEndOfLife\":\"2030-01-01T08:00:00\",\"value\":\"abc.def\","
+            DateTime end = DateTime.Today.AddDays(1).AddHours(8);
+            string answer = "{\"Token\":\"6f1c2a9e-0b7d-4a51-9c1e-3d2b8f4e7a10\",\"TokenEndOfLife\":\"" + end.ToString("s") + "\",\"value\":\"abc.def\","
                 + "\"user\":{\"RegistrationCode\":\"M1045\",\"FirstName\":\"Claire\",\"LastName\":\"Morel\",\"CanUpdateKms\":true}}";
 
             var token = JsonSerializer.Deserialize<Token>(answer);
             var jwt = JsonSerializer.Deserialize<JWToken>(answer);
 
             Assert.True(token.IsValid());
-            Assert.Equal(new DateTime(2030, 1, 1, 8, 0, 0), token.EndOfValidationToken);
+            Assert.Equal(end, token.EndOfValidationToken);
             Assert.Equal("abc.def", jwt.JWTValue);
             var model = token.CurrentUser.GetModel();
             Assert.Equal(("Claire", "M1045", true), (model.FirstName, model.RegistrationCode, model.CanUpdateKms));
