@@ -84,11 +84,15 @@ namespace Peldaria.Services
             // on récupère les infos si on est connecté et si la durée de mise en cache est dépassée 
             if (_isConnected && duration.TotalSeconds > SettingsHelper.RefreshRate)
             {
-                // A failed fetch returns the empty shared list, which still replaces the cached
-                // copy, gets saved and restarts the refresh timer.
-                _currentUserContactsInformations = await GetWebContactInformationsAsync();
+                // A failed fetch returns the empty shared list: the cached copy, else the stored
+                // rows, is returned untouched and the timer is not restarted, so the next call
+                // tries the server again.
+                IList<ContactInformations> webContactsInformations = await GetWebContactInformationsAsync();
+                if (webContactsInformations == _emptyContactsList)
+                    return _currentUserContactsInformations ??= await GetDBContactInformationsAsync();
+                _currentUserContactsInformations = webContactsInformations;
                 //Il faut stocker en BD les informations récupérées
-                SaveContactsData();
+                await SaveContactsData();
                 // The timestamp moves only after a server fetch; the database path leaves it
                 // alone, so the next connected call past the refresh rate goes back to the server.
                 _lastUpdateDate = DateTime.Now;
@@ -108,7 +112,7 @@ namespace Peldaria.Services
                             // reset here.
                             _currentUserContactsInformations = await GetWebContactInformationsAsync();
                             //Il faut stocker en BD les informations récupérées
-                            SaveContactsData();
+                            await SaveContactsData();
                         }
                     }
                 }
