@@ -72,10 +72,15 @@ namespace Peldaria.Services
 		{
 			var erreur = "Erreur UploadPhoto";
 			var userToken = await App.AuthToken.GetJWTokenAsync();
+			var vehicle = await App.Vehicle.GetCurrentVehicleAsync();
 
 			if (userToken == null || !userToken.IsValid())
 			{
 				erreur = "Erreur userToken";
+			}
+			else if (string.IsNullOrEmpty(vehicle?.Immat))
+			{
+				erreur = "Erreur UploadPhoto GetCurrentVehicleAsync";
 			}
 			else
 			{
@@ -85,7 +90,6 @@ namespace Peldaria.Services
 					client.Timeout = SettingsHelper.GwApiTimeout;
 					client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", userToken.TokenComplet);
 
-					var vehicle = await App.Vehicle.GetCurrentVehicleAsync();
 					using var content = new MultipartFormDataContent
 					{
 						{ new StringContent(vehicle.Immat), "vehicleRegistrationId" },
@@ -135,7 +139,7 @@ namespace Peldaria.Services
 				}
 			}
 
-			// Any failure path, including an invalid token, reaches this alert.
+			// Any failure path, including an invalid token or no vehicle, reaches this alert.
 			await Application.Current.MainPage.DisplayAlert("Echec Envoi", erreur, "Fermer");
 
 			return false;

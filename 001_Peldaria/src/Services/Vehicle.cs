@@ -67,7 +67,8 @@ namespace Peldaria.Services
 
 		/// <summary>
 		/// Uses the network only when the server is online and the cached row is missing or older
-		/// than RefreshRate minutes. Otherwise _vehicle stays as it was and may remain null.
+		/// than RefreshRate minutes. Otherwise the cached row is used, and with none _vehicle may
+		/// remain null.
 		/// </summary>
 		public async Task<ViewModels.Vehicle?> GetCurrentVehicleAsync()
 		{
@@ -89,6 +90,10 @@ namespace Peldaria.Services
 						else
 							_vehicle = new ViewModels.Vehicle(); /* ATTENTION NE PAS METTRE À NULL */
 					}
+
+				// Offline, or with a cached row still fresh, the cached row is the vehicle.
+				if (_vehicle == null && vehicle != null)
+					_vehicle = new ViewModels.Vehicle(vehicle);
 			}
 			return _vehicle;
 		}
@@ -104,10 +109,13 @@ namespace Peldaria.Services
 			if (userToken == null || !userToken.IsValid())
 				return "Erreur UploadKms GetJWTokenAsync";
 
+			var vehicle = await GetCurrentVehicleAsync();
+			if (vehicle == null)
+				return "Erreur UploadKms GetCurrentVehicleAsync";
+
 			using (var clientHandler = App.OsFactory.WfOsHttpClientHandler())
 			{
-				// Depends on _vehicle already having been loaded by GetCurrentVehicleAsync.
-				var newKms = new NewKms(_vehicle.RegistrationId, newKmValue);
+				var newKms = new NewKms(vehicle.RegistrationId, newKmValue);
 				using var content = new StringContent(System.Text.Json.JsonSerializer.Serialize(newKms), Encoding.UTF8, "application/json");
 				using var client = App.OsFactory.WfOsHttpClient(clientHandler);
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", userToken.TokenComplet);

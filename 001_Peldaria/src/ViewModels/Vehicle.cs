@@ -31,6 +31,23 @@ namespace Peldaria.ViewModels
         [JsonIgnore]
         public string Immat { get => RegistrationId; set => RegistrationId = value; }
 
+        public Vehicle()
+        {
+        }
+
+        public Vehicle(Models.VehicleModel model)
+        {
+            Brand = model.Brand;
+            Model = model.Model;
+            LatestKm = model.LatestKm;
+            RegistrationId = model.RegistrationId;
+            RentCompanyName = model.RentCompanyName;
+            ContractEndDate = model.ContractEndDate;
+            ContractDuration = model.ContractDuration;
+            ContractMaxKms = model.ContractMaxKms;
+            UpdatedOn = model.UpdatedOn;
+        }
+
         public Models.VehicleModel GetModel()
         {
             return new Models.VehicleModel(this);
