@@ -118,6 +118,10 @@ namespace Peldaria.Tests
             phone.SignIn(Phone.Claire, "Aubrac2026");
             phone.Do("tab Véhicule");
             Assert.Contains("=== Pièce jointe ===", phone.Do("tap PjItem"));
+            _gateway.Stop();
+            Assert.Contains("=== Pièce jointe (Hors-Ligne) ===", phone.Do("tab Kilométrage", "tab Véhicule"));
+            _gateway.Start();
+            Assert.Contains("=== Pièce jointe ===", phone.Do("tab Kilométrage", "tab Véhicule"));
             Assert.Contains("Veuillez sélectionner une photo et un type de document", phone.Do("tap Envoyer le document"));
             Assert.Contains("Veuillez sélectionner un type de document", phone.Do("tap BtnPickPhotoFromGallery", photo, "tap Envoyer le document"));
             Assert.Contains("Veuillez sélectionner une photo\n", phone.Do("tap BtnTakePhoto", "", "pick PickerDocumentType Carte grise", "tap Envoyer le document"));
@@ -149,7 +153,7 @@ namespace Peldaria.Tests
             using var phone = new Phone();
             string photo = Photo(phone.Data, 40, 30, 90);
             phone.SignIn(Phone.Claire, "Aubrac2026");
-            phone.Do("tab Véhicule", "tap PjItem", "pick PickerDocumentType Constat amiable", "tap BtnTakePhoto", photo);
+            phone.Do("tab Véhicule", "tap PjItem", "pick PickerDocumentType Carte grise", "tap BtnTakePhoto", photo, "pick PickerDocumentType Constat amiable");
             _gateway.Stop();
             Assert.Contains("La pièce jointe sera envoyée automatiquement", phone.Do("tap Envoyer le document"));
             phone.Close();

@@ -19,7 +19,16 @@ namespace Peldaria.Views
     {
         readonly ImageTemp _localImageTemp;
         readonly IList<AttachmentDocumentType> _listAttachmentTypes;
-        public bool NoSendInProgress;
+        bool noSendInProgress;
+        public bool NoSendInProgress
+        {
+            get => noSendInProgress;
+            set
+            {
+                noSendInProgress = value;
+                OnPropertyChanged(nameof(NoSendInProgress));
+            }
+        }
 
         public SendPJPage()
         {
@@ -27,6 +36,8 @@ namespace Peldaria.Views
             _localImageTemp = new ImageTemp();
             _listAttachmentTypes = App.AttachmentHelper.ListAttachmentTypes;
 
+            // The send button's IsEnabled is bound to NoSendInProgress on this page.
+            BindingContext = this;
         }
 
         private void DisableButtons()
@@ -40,8 +51,8 @@ namespace Peldaria.Views
         }
 
         /// <summary>
-        /// A true value only sets the title. It never re-enables buttons that an earlier false call
-        /// disabled.
+        /// A true value enables again the buttons that an earlier false call disabled; the send
+        /// button goes back to its NoSendInProgress binding.
         /// </summary>
         private void AllowEdits(bool yes, string title)
         {
@@ -50,6 +61,15 @@ namespace Peldaria.Views
             if (!yes)
             {
                 DisableButtons();
+            }
+            else
+            {
+                BtnTakePhoto.IsEnabled = true;
+                FrameBtnTakePhoto.Opacity = 1;
+                BtnPickPhotoFromGallery.IsEnabled = true;
+                FrameBtnPickPhotoFromGallery.Opacity = 1;
+                BtnSendPhoto.SetBinding(IsEnabledProperty, nameof(NoSendInProgress));
+                FrameBtnSendPhoto.Opacity = 1;
             }
         }
 
@@ -88,17 +108,18 @@ namespace Peldaria.Views
                 AllowEdits(false, "Pièce jointe (Hors-Ligne)");
             }
             
-            // NoSendInProgress is a plain field with no change notification. The button's
-            // IsEnabled binding reads it from the BindingContext and does not see later updates.
+            // The send button's IsEnabled follows NoSendInProgress through its binding.
             NoSendInProgress = true;           
 
         }
         /// <summary>
-        /// Changing the type after a photo is loaded saves the record again with the new type ID
-        /// and a new name.
+        /// Changing the type after a photo is loaded replaces the record with one under the new
+        /// type ID and a new name.
         /// </summary>
         private async void PickerDocumentType_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // The record saved before under the former type, by its name, goes first.
+            await App.ImageTempDatabase.DeleteImageTempAsync(_localImageTemp.GetModel());
             // On enregistre les valeures choisies pour le prochain envoi
             await SaveImageToDb();
         }
@@ -273,9 +294,8 @@ namespace Peldaria.Views
                 }
                 else // sinon, pas de compression, et on copie le fichier
                 {
-                    // File.OpenWrite does not truncate. If a longer file with the same name is
-                    // already in the cache, its extra bytes remain after this copy.
-                    using (var newStream = File.OpenWrite(newFile))
+                    // File.Create truncates a longer file with the same name already in the cache.
+                    using (var newStream = File.Create(newFile))
                     {
                         await stream.CopyToAsync(newStream);
                     }
