@@ -8,14 +8,14 @@ namespace Peldaria.ViewModels
         private string _oldPassword;
         public string RecaptchaToken { get; set; }
         /// <summary>
-        /// Both getters trim, so "  abc " reads back as "abc". The backing fields keep the raw
-        /// input.
+        /// Both getters trim, so "  abc " reads back as "abc", and an unset one reads null. The
+        /// backing fields keep the raw input.
         /// </summary>
         public string OldPassword
         {
             get
             {
-                return _oldPassword.Trim();
+                return _oldPassword?.Trim();
             }
             set
             {
@@ -26,7 +26,7 @@ namespace Peldaria.ViewModels
         {
             get
             {
-                return _newPassword.Trim();
+                return _newPassword?.Trim();
             }
             set
             {
